@@ -71,7 +71,7 @@ namespace DolotoSupport
         public DolotoDataCodec(string workingDir)
         {
             this.workingDir = workingDir;
-            if (workingDir.EndsWith(@"\"))
+            if (workingDir.EndsWith(IO.Path.DirectorySeparatorChar.ToString()))
                 this.workingDir = workingDir.Substring(0, workingDir.Length - 1);
             allFiles = new List<string>();
             FindFiles(workingDir);
@@ -119,7 +119,7 @@ namespace DolotoSupport
 
             using (DeflateStream stream = new DeflateStream(new IO.FileStream(archiveName, IO.FileMode.Open), CompressionMode.Decompress))
             {
-                if (dest.EndsWith(@"\"))
+                if (dest.EndsWith(IO.Path.DirectorySeparatorChar.ToString()))
                     dest = dest.Substring(0, dest.Length - 1);
 
                 int read = stream.Read(buff, 0, buff.Length);

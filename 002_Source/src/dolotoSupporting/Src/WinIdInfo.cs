@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using IOutils = System.IO;
-using Logging;
 
 namespace Doloto
 {

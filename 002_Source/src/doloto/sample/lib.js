@@ -1,0 +1,7 @@
+function format(label, value) {
+  return label + ": " + value;
+}
+
+function unused(x) {
+  return "unused " + x;
+}
