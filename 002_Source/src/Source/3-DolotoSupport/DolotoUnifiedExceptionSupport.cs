@@ -62,7 +62,7 @@ namespace DolotoSupport
                 e = new Exception("Invalid exception in HandleException", innermost);
 
             if (DisplayMessageBox)
-                DolotoSupport.DolotoUnifiedExceptionMessageBox.ShowLibraryException(msg, e, 0);
+                DolotoSupport.DolotoUnifiedExceptionMessageBox.ShowLibraryException(msg, e);
         }
 
         public void HandleTerminatingException(string msg, Exception e)
@@ -75,7 +75,7 @@ namespace DolotoSupport
                 e = new Exception("Invalid exception in HandleException", innermost);
 
             if (DisplayMessageBox)
-                DolotoSupport.DolotoUnifiedExceptionMessageBox.ShowTerminatingException(msg, e, 0);
+                DolotoSupport.DolotoUnifiedExceptionMessageBox.ShowTerminatingException(msg, e);
         }
 
 
