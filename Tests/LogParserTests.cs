@@ -12,12 +12,18 @@ namespace DolotoTests
     {
         static readonly string Output = AppDomain.CurrentDomain.BaseDirectory;
 
+        // A working folder as doloto expects it: 'translated' and the files to copy.
+        static string Prepare(string work)
+        {
+            Directory.CreateDirectory(Path.Combine(work, "translated"));
+            File.Copy(Path.Combine(Output, "doloto.js"), Path.Combine(work, "doloto.js"));
+            return work;
+        }
+
         // Runs doloto in a new working folder and returns that folder's 'translated'.
         static string Translate(string log, int maxLineNo)
         {
-            string work = Temp.Directory();
-            Directory.CreateDirectory(Path.Combine(work, "translated"));
-            File.Copy(Path.Combine(Output, "doloto.js"), Path.Combine(work, "doloto.js"));
+            string work = Prepare(Temp.Directory());
             string previous = Environment.CurrentDirectory;
             Environment.CurrentDirectory = work;
             try
@@ -121,9 +127,7 @@ namespace DolotoTests
         {
             string log = Log(1);
             File.AppendAllText(log, "FUNCENTER\t1\tsoon\t9\t1\t1\t27\t27\tTrue\tf1\n");
-            string work = Path.GetDirectoryName(log);
-            Directory.CreateDirectory(Path.Combine(work, "translated"));
-            File.Copy(Path.Combine(Output, "doloto.js"), Path.Combine(work, "doloto.js"));
+            string work = Prepare(Path.GetDirectoryName(log));
             var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Output, "doloto.exe") + "\" -a t a.log")
             {
                 WorkingDirectory = work,

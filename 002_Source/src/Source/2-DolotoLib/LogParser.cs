@@ -142,6 +142,10 @@ namespace DolotoLib {
       return IO.Path.Combine(TRANSLATED, IO.Path.GetFileName(savedFile));
     }
 
+    string ClusterFile(int cluster) {
+      return String.Format("{0}.cluster{1}.js", app, cluster);
+    }
+
     /// <summary>
     /// Assigns each function its cluster: per window, each pause longer than CLUSTER_GAP starts the next
     /// cluster and a function that goes with a function of an earlier cluster joins that cluster; a function
@@ -198,17 +202,16 @@ namespace DolotoLib {
             int cluster = clusters[func];
             if (cluster == 0) continue;
             string code = text.Substring(start, func.length);
-            string clusterFile = String.Format("{0}.cluster{1}.js", app, cluster);
-            result.Append(text, pos, start - pos).Append(JavaScriptText.Stub(code, clusterFile, nextId));
+            result.Append(text, pos, start - pos).Append(JavaScriptText.Stub(code, ClusterFile(cluster), nextId));
             if (!clusterCode.ContainsKey(cluster)) clusterCode[cluster] = new StringBuilder();
             clusterCode[cluster].AppendFormat("__dolotoCode[{0}] = {1};", nextId++, JavaScriptText.Quote("(" + code + ")")).AppendLine();
             pos = end = start + func.length;
             moved++;
           }
-          result.Append(text, pos, text.Length - pos);
-          IO.File.WriteAllText(Translated(script.savedFile), result.ToString());
+          string rewritten = result.Append(text, pos, text.Length - pos).ToString();
+          IO.File.WriteAllText(Translated(script.savedFile), rewritten);
           Console.WriteLine("{0}: {1} of {2} functions moved, {3} of {4} bytes",
-            script.url, moved, funcs.Count, Encoding.UTF8.GetByteCount(result.ToString()), script.totalSize);
+            script.url, moved, funcs.Count, Encoding.UTF8.GetByteCount(rewritten), script.totalSize);
         }
         foreach (var html in window.HTMLFiles) {
           string page = IO.File.ReadAllText(SavedFile(html));
@@ -217,7 +220,7 @@ namespace DolotoLib {
         }
       }
       foreach (var kvp in clusterCode)
-        IO.File.WriteAllText(IO.Path.Combine(TRANSLATED, String.Format("{0}.cluster{1}.js", app, kvp.Key)), kvp.Value.ToString());
+        IO.File.WriteAllText(IO.Path.Combine(TRANSLATED, ClusterFile(kvp.Key)), kvp.Value.ToString());
       foreach (var copy in filesToCopy)
         IO.File.Copy(copy, IO.Path.Combine(TRANSLATED, copy), true);
     }
