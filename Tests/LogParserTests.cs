@@ -114,6 +114,36 @@ namespace DolotoTests
         }
 
         [Fact]
+        public void EachWindowClustersOnlyWhatRanInIt()
+        {
+            // a.js is shared. Window 1 runs its f2 just after a pause that b.js's f1 ends, and its f3 after a
+            // second pause; window 2 opens later and runs f3 at its start.
+            string dir = Temp.Directory();
+            File.WriteAllLines(Path.Combine(dir, "a.js"), new[] { "function f1() { return 1; }", "function f2() { return 2; }", "function f3() { return 3; }" });
+            File.WriteAllLines(Path.Combine(dir, "b.js"), new[] { "function f1() { return 1; }" });
+            var log = new[] { "WINDOW\t1\t0\thttp://h/p.html", "FILE\t1\t0\t9\thttp://h/a.js\ta.js\t0\t0", "FILE\t1\t0\t8\thttp://h/b.js\tb.js\t0\t0" }.ToList();
+            Action<int, int, int, int> call = (window, timestamp, hash, i) =>
+            {
+                foreach (var type in new[] { "FUNCENTER", "FUNCEXIT" })
+                    log.Add(String.Join("\t", type, window, timestamp, hash, i, 1, 27, 27, "True", "f" + i));
+            };
+            call(1, 100, 9, 1);
+            call(1, 5000, 8, 1);
+            call(1, 5001, 9, 2);
+            call(1, 9000, 9, 3);
+            log.Add("WINDOW\t2\t9500\thttp://h/q.html");
+            log.Add("FILE\t2\t9500\t9\thttp://h/a.js\ta.js\t0\t0");
+            call(2, 9600, 9, 3);
+            File.WriteAllLines(Path.Combine(dir, "a.log"), log);
+
+            var script = Lines(Translate(Path.Combine(dir, "a.log"), -1), "a.js");
+
+            Assert.Equal("function f1() { return 1; }", script[0]);
+            Assert.StartsWith("function f2() { return eval(__doloto(\"t.cluster1.js\"", script[1]);
+            Assert.Equal("function f3() { return 3; }", script[2]);
+        }
+
+        [Fact]
         public void MaxLinesCutsTheLog()
         {
             string translated = Translate(Path.Combine(Output, "sample", "training.log"), 17);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using IO = System.IO;
 using AjaxView.JavaScript;
@@ -23,6 +24,8 @@ namespace DolotoLib {
     readonly CallGraph callGraph = new CallGraph(false);
     // per window: the timestamp of the last function that ran for the first time
     readonly Dictionary<long, long> lastFirstRun = new Dictionary<long, long>();
+    // per window: each function that ran there, with the timestamp of its first run there
+    readonly Dictionary<long, Dictionary<FuncInfo, long>> firstRuns = new Dictionary<long, Dictionary<FuncInfo, long>>();
 
     public LogParser(string file, string app, bool verbose, int maxLineNo) {
       this.file = file;
@@ -112,7 +115,10 @@ namespace DolotoLib {
           if (lastFirstRun.TryGetValue(winid, out last)) gap = timestamp - last;
           lastFirstRun[winid] = timestamp;
         }
-        script.RetrieveFuncInfo(name, loc, size, length, isGlobal, timestamp, gap).count++;
+        var func = script.RetrieveFuncInfo(name, loc, size, length, isGlobal, timestamp, gap);
+        func.count++;
+        if (!firstRuns.ContainsKey(winid)) firstRuns[winid] = new Dictionary<FuncInfo, long>();
+        if (!firstRuns[winid].ContainsKey(func)) firstRuns[winid][func] = timestamp;
       }
     }
 
@@ -147,24 +153,27 @@ namespace DolotoLib {
     }
 
     /// <summary>
-    /// Assigns each function its cluster: per window, each pause longer than CLUSTER_GAP starts the next
-    /// cluster and a function that goes with a function of an earlier cluster joins that cluster; a function
-    /// takes its lowest cluster over all windows, and the functions never run form one last cluster.
+    /// Assigns each function its cluster: per window, over the functions that ran there in the order of their
+    /// first run there, each pause longer than CLUSTER_GAP starts the next cluster and a function that goes with
+    /// a function of an earlier cluster joins that cluster; a function takes its lowest cluster over the windows
+    /// where it ran, and the functions never run form one last cluster.
     /// </summary>
     Dictionary<FuncInfo, int> Cluster() {
       var clusters = new Dictionary<FuncInfo, int>();
       var neverRun = new List<FuncInfo>();
       int lastCluster = 1;
       foreach (var window in WinIdInfo.AllWinIDs) {
+        foreach (var func in window.GetSortedFunctions())
+          if (func.gap == long.MaxValue) neverRun.Add(func);
+        Dictionary<FuncInfo, long> ran;
+        if (!firstRuns.TryGetValue(window.winid, out ran)) continue;
         var own = new Dictionary<FuncInfo, int>();
         int k = 0;
-        foreach (var func in window.GetSortedFunctions()) {
-          if (func.gap == long.MaxValue) {
-            neverRun.Add(func);
-            continue;
-          }
-          if (!callGraph.StartTimestamp.ContainsKey(window.winid)) continue;
-          if (func.gap > CLUSTER_GAP) k++;
+        long previous = ran.Values.Min();
+        foreach (var run in ran.OrderBy(r => r.Value)) {
+          var func = run.Key;
+          if (run.Value - previous > CLUSTER_GAP) k++;
+          previous = run.Value;
           int c = k;
           foreach (var earlier in own)
             if (earlier.Value < c && callGraph.GoesWith(window.winid, func.location.Location, earlier.Key.location.Location))
