@@ -47,6 +47,8 @@ namespace DolotoTests
             var file = FileInfo.GetFileInfo(5);
 
             object token = state.DoCheckpoint();
+            FileInfo.ClearAllFiles();
+            new WinIdInfo(3, "http://h/r.html");
             state.DoInitialization();
             Assert.Empty(WinIdInfo.AllWinIDs);
             Assert.Null(FileInfo.GetFileInfo(5, false));

@@ -65,7 +65,7 @@ namespace Doloto
 
         private static void DoCheckpoint(object sender, EventArgs args)
         {
-            StateManager.Singleton.ReportState(checkpointID, allFiles);
+            StateManager.Singleton.ReportState(checkpointID, new Dictionary<long, FileInfo>(allFiles));
         }
 
         private static void RestoreCheckpoint(object sender, EventArgs args)

@@ -122,16 +122,16 @@ namespace DolotoSupport
                 if (dest.EndsWith(IO.Path.DirectorySeparatorChar.ToString()))
                     dest = dest.Substring(0, dest.Length - 1);
 
-                int read = stream.Read(buff, 0, buff.Length);
+                int read = ReadFull(stream, buff, buff.Length);
 
                 int numEntries = ByteArray2Int(buff);
 
                 for (int c = 0; c < numEntries; c++)
                 {
-                    read = stream.Read(buff, 0, buff.Length);
+                    read = ReadFull(stream, buff, buff.Length);
                     if (read == 0) break;
                     int fileNameLen = ByteArray2Int(buff);
-                    read = stream.Read(buff, 0, buff.Length);
+                    read = ReadFull(stream, buff, buff.Length);
                     if (read == 0) break;
                     int fileDataLen = ByteArray2Int(buff);
 

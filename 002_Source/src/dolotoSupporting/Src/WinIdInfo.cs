@@ -39,7 +39,7 @@ namespace Doloto
 
         static void DoCheckpoint(object sender, EventArgs args)
         {
-            StateManager.Singleton.ReportState(checkpointID, AllWinIDs);
+            StateManager.Singleton.ReportState(checkpointID, new HashSet<WinIdInfo>(AllWinIDs));
         }
 
         static void RestoreCheckpoint(object sender, EventArgs args)
