@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.IO.Compression;
-using IOutils = System.IO;
 using DolotoLib;
 using AjaxView.JavaScript;
 using System.Diagnostics.CodeAnalysis;
@@ -254,7 +253,7 @@ public class CallGraph {
     }
 
     public void DumpGoesWithToFile(string filename) {
-      using(IOutils.TextWriter tw = new IOutils.StreamWriter(filename, false)) {
+      using(TextWriter tw = new StreamWriter(filename, false)) {
         foreach(var kvp in goesWith) {
           tw.WriteLine("WINID\t{0}", kvp.Key);
           foreach(var keyset in kvp.Value) {

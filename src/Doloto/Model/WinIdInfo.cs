@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using IOutils = System.IO;
 
 namespace Doloto
 {
