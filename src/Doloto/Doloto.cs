@@ -42,9 +42,7 @@ namespace Doloto {
           System.Environment.Exit(1);
         }
 
-      var v = new LogParser(FILE, APP, VERBOSE, MAX_LINE_NO);
-
-      v.Run();
+      new LogParser(FILE, APP, VERBOSE, MAX_LINE_NO).Run();
     }
   }
 
@@ -130,7 +128,6 @@ public class CallGraph {
           nodes.Add(node);
         }
         void Pop(string functionName, string location, string prettyLocation, long exitTimestamp, string type, long size, int lengthInBytes, bool isGlobal) {
-          int steps = 0;
           bool success = false;
           Node node = null;
           do {
@@ -139,7 +136,6 @@ public class CallGraph {
             }
             node = state.Pop();
             success = node.FunctionName == functionName && node.PrettyLocation == prettyLocation;
-            steps++;
           } while (success == false) ;
 
           if (success == false) { 

@@ -15,11 +15,9 @@ namespace DolotoSupport
 
         void FindFiles(string workingDirectory)
         {
-            List<string> files = allFiles;
-
             foreach (string file in IO.Directory.GetFiles(workingDirectory))
             {
-                files.Add(file);
+                allFiles.Add(file);
             }
 
             foreach (string wd in IO.Directory.GetDirectories(workingDirectory))

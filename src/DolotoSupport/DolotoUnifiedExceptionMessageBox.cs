@@ -59,7 +59,7 @@ namespace DolotoSupport
                 "Example Labs will only use this data to improve Doloto.";
             emb.AddException(e, 0);            
             emb.SetTimeout(timeout);
-            DialogResult dr = emb.ShowDialog();
+            emb.ShowDialog();
         }
         public static void ShowTerminatingException(string m, Exception e)
         {
@@ -87,7 +87,7 @@ namespace DolotoSupport
                 "Example Labs will only use this data to improve Doloto.";
             emb.AddException(e, 0);
             emb.SetTimeout(timeout);
-            DialogResult dr = emb.ShowDialog();
+            emb.ShowDialog();
         }
 
         private void SetTimeout(int timeout)

@@ -56,7 +56,7 @@ namespace DolotoSupport
         {
             //Drill to the innermost exception
             Exception innermost = e;
-            for (; e != null && e is DolotoUnifiedException; e = ((DolotoUnifiedException)e).InnerException)
+            for (; e != null && e is DolotoUnifiedException; e = e.InnerException)
                 ;
             if (e == null)
                 e = new Exception("Invalid exception in HandleException", innermost);
@@ -69,7 +69,7 @@ namespace DolotoSupport
         {
             //Drill to the innermost exception
             Exception innermost = e;
-            for (; e != null && e is DolotoUnifiedException; e = ((DolotoUnifiedException)e).InnerException)
+            for (; e != null && e is DolotoUnifiedException; e = e.InnerException)
                 ;
             if (e == null)
                 e = new Exception("Invalid exception in HandleException", innermost);
