@@ -100,15 +100,15 @@ namespace DolotoSupport
                 ms.Write(fileDataInBytes, 0, fileDataInBytes.Length);
             }
 
-            IO.MemoryStream ms2 = new IO.MemoryStream();
+            IO.MemoryStream compressed = new IO.MemoryStream();
 
-            using (DeflateStream stream = new DeflateStream(ms2, CompressionMode.Compress, true))
+            using (DeflateStream stream = new DeflateStream(compressed, CompressionMode.Compress, true))
             {
                 byte[] t = ms.ToArray();
                 stream.Write(t, 0, t.Length);
             }
-            ms2.Position = 0;
-            return ms2;
+            compressed.Position = 0;
+            return compressed;
         }
 
         public static void DecompressFiles(string archiveName, string dest)
@@ -133,16 +133,16 @@ namespace DolotoSupport
                     if (read == 0) break;
                     int fileDataLen = ByteArray2Int(buff);
 
-                    byte[] filename = new byte[fileNameLen];
-                    ReadFull(stream, filename, fileNameLen);
-                    string fname = Encoding.Unicode.GetString(filename, 0, fileNameLen);
+                    byte[] bytes = new byte[fileNameLen];
+                    ReadFull(stream, bytes, fileNameLen);
+                    string fname = Encoding.Unicode.GetString(bytes, 0, fileNameLen);
 
                     fname = fname.Replace(DATA_ROOT_MARKER, dest);
                     fname = fname.Substring(0, fname.Length - 1);
 
-                    filename = new byte[fileDataLen];
-                    ReadFull(stream, filename, fileDataLen);
-                    string fdata = Encoding.Unicode.GetString(filename, 0, fileDataLen);
+                    bytes = new byte[fileDataLen];
+                    ReadFull(stream, bytes, fileDataLen);
+                    string fdata = Encoding.Unicode.GetString(bytes, 0, fileDataLen);
                     fdata = fdata.Replace(DATA_ROOT_MARKER, dest);
 
                     if (!IsUnderFolder(fname, dest))
@@ -158,7 +158,7 @@ namespace DolotoSupport
 
                     IO.File.WriteAllText(fname, fdata);
 
-                    filename = null;
+                    bytes = null;
 
                     GC.Collect();
                     GC.WaitForPendingFinalizers();

@@ -153,8 +153,8 @@ namespace Doloto
 
         internal FuncInfo RetrieveFuncInfo(String func, FuncLocation loc, int size, int length, bool isGlobal, long absTimeStamp, long gap)
         {
-            bool dmy;
-            return RetrieveFuncInfo(func, loc, size, length, isGlobal, absTimeStamp, gap, out dmy);
+            bool created;
+            return RetrieveFuncInfo(func, loc, size, length, isGlobal, absTimeStamp, gap, out created);
         }
 
         internal FuncInfo RetrieveFuncInfo(String func, FuncLocation loc, int size, int length, bool isGlobal, long absTimeStamp, long gap, out bool created)
